@@ -30,6 +30,17 @@ namespace Jalledex
             }
         }
 
+        /// <summary>
+        /// For loads started elsewhere, as a player's LoadLevelOperation does.
+        /// </summary>
+        protected EditorLoadLevelOperation(string assetBundleName, string levelName, bool isAdditive, AsyncOperation request)
+            : base(assetBundleName, levelName)
+        {
+            path = "Assets/" + AssetManager.ResFolderName + "/" + assetBundleName;
+            this.isAdditive = isAdditive;
+            this.request = request;
+        }
+
         public override bool Update()
         {
             // Keeps the operation alive while the scene loads so callers don't proceed before

@@ -141,6 +141,7 @@ namespace Jalledex
 				SoundManager.Instance.Init();
 				UIPanelManager.Instance.Initialize();
 
+				ReflectionEntry.InitExportedTypes();
 				InitModules();
 
 				if(OnLoadQueueInited != null)

@@ -20,8 +20,17 @@ namespace Jalledex
             Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
             for (int j = 0; j < assemblies.Length; j++)
             {
-                // Dynamic assemblies throw here, which aborts the whole scan.
-                Type[] exportedTypes = assemblies[j].GetExportedTypes();
+                // Dynamic assemblies, and ones whose references can't load, can't list their
+                // types; they are skipped.
+                Type[] exportedTypes;
+                try
+                {
+                    exportedTypes = assemblies[j].GetExportedTypes();
+                }
+                catch (Exception)
+                {
+                    continue;
+                }
                 exportedTypesMap.Add(assemblies[j], exportedTypes);
 
                 for (int i = 0; i < exportedTypes.Length; i++)

@@ -1,0 +1,16 @@
+using UnityEngine.SceneManagement;
+
+namespace Jalledex
+{
+    /// <summary>
+    /// A player's level load: the scene comes through SceneManager and finishes as the editor's
+    /// load does.
+    /// </summary>
+    public class LoadLevelOperation : EditorLoadLevelOperation
+    {
+        public LoadLevelOperation(string assetBundleName, string levelName, bool isAdditive)
+            : base(assetBundleName, levelName, isAdditive, SceneManager.LoadSceneAsync("Assets/" + AssetManager.ResFolderName + "/" + assetBundleName, isAdditive ? LoadSceneMode.Additive : LoadSceneMode.Single))
+        {
+        }
+    }
+}
