@@ -221,7 +221,9 @@ namespace Jalledex
                 EmitTypeConversion(generator, propertyInfo.DeclaringType);
 
                 generator.Emit(OpCodes.Ldarg_1);
-                EmitTypeConversion(generator, propertyInfo.PropertyType);
+                // The setter takes the value itself, so a value type is unboxed to its value, not
+                // to its address.
+                generator.Emit(propertyInfo.PropertyType.IsValueType ? OpCodes.Unbox_Any : OpCodes.Castclass, propertyInfo.PropertyType);
 
                 // GetSetMethod returns only a public setter. A read-only property falls back to
                 // PropertyMember, whose setter then fails when it is called.
