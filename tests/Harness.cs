@@ -76,10 +76,17 @@ namespace Jalledex.Tests
                 File.WriteAllText(path, text);
         }
 
-        public static bool RunUntil(Func<bool> done, int frames = 600)
+        /// <summary>
+        /// Runs frames until done; each frame also waits a millisecond of real time for work
+        /// on other threads.
+        /// </summary>
+        public static bool RunUntil(Func<bool> done, int frames = 5000)
         {
             for (int i = 0; i < frames && !done(); i++)
+            {
                 StandIn.Frame();
+                System.Threading.Thread.Sleep(1);
+            }
             return done();
         }
 

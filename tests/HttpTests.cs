@@ -1,0 +1,130 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+namespace Jalledex.Tests
+{
+    /// <summary>
+    /// Downloads from an HttpListener on this machine: /text and /file serve Body (honouring a
+    /// "bytes=N-" range), /slow never answers, anything else is 404.
+    /// </summary>
+    public class HttpTests : IDisposable
+    {
+        static readonly byte[] Body = Encoding.UTF8.GetBytes("下载的内容, 0123456789 abcdefghij");
+        readonly HttpListener listener = new HttpListener();
+        readonly string url;
+        string range;
+
+        public HttpTests()
+        {
+            Harness.Restart();
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        void Serve()
+        {
+            while (true)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                string path = context.Request.Url.AbsolutePath;
+                if (path == "/slow")
+                    continue;
+                if (path != "/text" && path != "/file")
+                {
+                    context.Response.StatusCode = 404;
+                    context.Response.Close();
+                    continue;
+                }
+                range = context.Request.Headers["Range"];
+                int from = range == null ? 0 : int.Parse(range.Substring(6).TrimEnd('-'));
+                if (from > 0)
+                    context.Response.StatusCode = 206;
+                context.Response.ContentLength64 = Body.Length - from;
+                context.Response.OutputStream.Write(Body, from, Body.Length - from);
+                context.Response.Close();
+            }
+        }
+
+        public void Dispose()
+        {
+            listener.Close();
+        }
+
+        [Fact]
+        public void TextDownloadArrivesOnTheMainThreadAndTheDownloaderGoes()
+        {
+            HttpTextDownloader downloader = new GameObject("text").AddComponent<HttpTextDownloader>();
+            string text = null;
+            Exception failed = null;
+            downloader.Download(url + "text", e => failed = e, t => text = t);
+            Assert.True(Harness.RunUntil(() => text != null || failed != null));
+            Assert.Null(failed);
+            Assert.Equal(Encoding.UTF8.GetString(Body), text);
+            Assert.Equal(100, downloader.progress);
+            StandIn.Frames(2);
+            Assert.True(downloader == null);
+        }
+
+        [Fact]
+        public void FileDownloadResumesWithARangeRequest()
+        {
+            string file = Path.Combine(Harness.Streaming, "download.bin");
+            File.WriteAllBytes(file, Body.Take(10).ToArray());
+            HttpFileDownloader downloader = new GameObject("file").AddComponent<HttpFileDownloader>();
+            bool finished = false;
+            Exception failed = null;
+            downloader.Download(file, url + "file", () => finished = true, e => failed = e);
+            Assert.True(Harness.RunUntil(() => finished || failed != null));
+            Assert.Null(failed);
+            Assert.Equal("bytes=10-", range);
+            Assert.Equal(Body, File.ReadAllBytes(file));
+
+            downloader = new GameObject("again").AddComponent<HttpFileDownloader>();
+            finished = false;
+            downloader.Download(file, url + "file", () => finished = true, e => failed = e, forceRestart: true);
+            Assert.True(Harness.RunUntil(() => finished || failed != null));
+            Assert.Null(failed);
+            Assert.Null(range);
+            Assert.Equal(Body, File.ReadAllBytes(file));
+        }
+
+        [Fact]
+        public void FailedRequestAndTimeoutReachTheFailedListener()
+        {
+            Exception missing = null;
+            string text = null;
+            new GameObject("missing").AddComponent<HttpTextDownloader>().Download(url + "missing", e => missing = e, t => text = t);
+            Assert.True(Harness.RunUntil(() => missing != null));
+            Assert.IsType<WebException>(missing);
+            Assert.Null(text);
+
+            Exception late = null;
+            new GameObject("slow").AddComponent<HttpTextDownloader>().Download(url + "slow", e => late = e, t => text = t, 0.2f);
+            StandIn.Frames(10);
+            Assert.Null(late);
+            StandIn.Frames(5);
+            Assert.Equal("Http Time Out", late.Message);
+            Assert.Null(text);
+        }
+    }
+}
