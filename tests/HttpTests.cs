@@ -16,6 +16,9 @@ namespace Jalledex.Tests
     /// </summary>
     public class HttpTests : IDisposable
     {
+        // Frames run faster than real time here, so the timeout is counted in frame time that
+        // outlasts a slow first request.
+        const float Patience = 600;
         static readonly byte[] Body = Encoding.UTF8.GetBytes("下载的内容, 0123456789 abcdefghij");
         readonly HttpListener listener = new HttpListener();
         readonly string url;
@@ -76,7 +79,7 @@ namespace Jalledex.Tests
             HttpTextDownloader downloader = new GameObject("text").AddComponent<HttpTextDownloader>();
             string text = null;
             Exception failed = null;
-            downloader.Download(url + "text", e => failed = e, t => text = t);
+            downloader.Download(url + "text", e => failed = e, t => text = t, Patience);
             Assert.True(Harness.RunUntil(() => text != null || failed != null));
             Assert.Null(failed);
             Assert.Equal(Encoding.UTF8.GetString(Body), text);
@@ -93,7 +96,7 @@ namespace Jalledex.Tests
             HttpFileDownloader downloader = new GameObject("file").AddComponent<HttpFileDownloader>();
             bool finished = false;
             Exception failed = null;
-            downloader.Download(file, url + "file", () => finished = true, e => failed = e);
+            downloader.Download(file, url + "file", () => finished = true, e => failed = e, Patience);
             Assert.True(Harness.RunUntil(() => finished || failed != null));
             Assert.Null(failed);
             Assert.Equal("bytes=10-", range);
@@ -101,7 +104,7 @@ namespace Jalledex.Tests
 
             downloader = new GameObject("again").AddComponent<HttpFileDownloader>();
             finished = false;
-            downloader.Download(file, url + "file", () => finished = true, e => failed = e, forceRestart: true);
+            downloader.Download(file, url + "file", () => finished = true, e => failed = e, Patience, true);
             Assert.True(Harness.RunUntil(() => finished || failed != null));
             Assert.Null(failed);
             Assert.Null(range);
@@ -113,7 +116,7 @@ namespace Jalledex.Tests
         {
             Exception missing = null;
             string text = null;
-            new GameObject("missing").AddComponent<HttpTextDownloader>().Download(url + "missing", e => missing = e, t => text = t);
+            new GameObject("missing").AddComponent<HttpTextDownloader>().Download(url + "missing", e => missing = e, t => text = t, Patience);
             Assert.True(Harness.RunUntil(() => missing != null));
             Assert.IsType<WebException>(missing);
             Assert.Null(text);
