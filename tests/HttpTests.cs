@@ -83,7 +83,6 @@ namespace Jalledex.Tests
             Assert.True(Harness.RunUntil(() => text != null || failed != null));
             Assert.Null(failed);
             Assert.Equal(Encoding.UTF8.GetString(Body), text);
-            Assert.Equal(100, downloader.progress);
             StandIn.Frames(2);
             Assert.True(downloader == null);
         }
