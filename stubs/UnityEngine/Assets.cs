@@ -8,11 +8,6 @@ namespace UnityEngine
 {
 	public static class Resources
 	{
-		public static ResourceRequest LoadAsync(string path)
-		{
-			return LoadAsync(path, typeof(Object));
-		}
-
 		public static ResourceRequest LoadAsync(string path, Type type)
 		{
 			return new ResourceRequest(() =>

@@ -9,7 +9,6 @@ namespace UnityEngine
 	public static class Time
 	{
 		static readonly Stopwatch clock = Stopwatch.StartNew();
-		static float scale = 1f;
 
 		public static float deltaTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
@@ -17,11 +16,7 @@ namespace UnityEngine
 		public static int frameCount { get; private set; }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 
-		public static float timeScale
-		{
-			get { return scale; }
-			set { scale = value; }
-		}
+		public static float timeScale { get; set; } = 1f;
 
 		public static float realtimeSinceStartup
 		{
@@ -32,7 +27,7 @@ namespace UnityEngine
 		{
 			frameCount++;
 			unscaledDeltaTime = delta;
-			deltaTime = delta * scale;
+			deltaTime = delta * timeScale;
 			time += deltaTime;
 		}
 	}
