@@ -31,14 +31,15 @@ namespace Jalledex
         }
 
         /// <summary>
-        /// For loads started elsewhere, as a player's LoadLevelOperation does.
+        /// For loads started another way, as a player's LoadLevelOperation does; load gets the
+        /// scene's path.
         /// </summary>
-        protected EditorLoadLevelOperation(string assetBundleName, string levelName, bool isAdditive, AsyncOperation request)
+        protected EditorLoadLevelOperation(string assetBundleName, string levelName, bool isAdditive, Func<string, AsyncOperation> load)
             : base(assetBundleName, levelName)
         {
             path = "Assets/" + AssetManager.ResFolderName + "/" + assetBundleName;
             this.isAdditive = isAdditive;
-            this.request = request;
+            request = load(path);
         }
 
         public override bool Update()

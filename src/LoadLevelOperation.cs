@@ -9,7 +9,7 @@ namespace Jalledex
     public class LoadLevelOperation : EditorLoadLevelOperation
     {
         public LoadLevelOperation(string assetBundleName, string levelName, bool isAdditive)
-            : base(assetBundleName, levelName, isAdditive, SceneManager.LoadSceneAsync("Assets/" + AssetManager.ResFolderName + "/" + assetBundleName, isAdditive ? LoadSceneMode.Additive : LoadSceneMode.Single))
+            : base(assetBundleName, levelName, isAdditive, path => SceneManager.LoadSceneAsync(path, isAdditive ? LoadSceneMode.Additive : LoadSceneMode.Single))
         {
         }
     }
