@@ -80,7 +80,7 @@ namespace UnityEngine
 			}
 			foreach (Behaviour b in Live())
 			{
-				if (!b.started && b.enabled && b.gameObject.activeInHierarchy && !b.destroyed)
+				if (!b.started && Runs(b))
 				{
 					b.started = true;
 					Send(b, "Start");
@@ -171,11 +171,17 @@ namespace UnityEngine
 			return list;
 		}
 
+		// Checked again before each message, since an earlier one may disable or destroy it.
+		static bool Runs(Behaviour b)
+		{
+			return b.enabled && b.gameObject.activeInHierarchy && !b.destroyed;
+		}
+
 		static void Broadcast(string message)
 		{
 			foreach (Behaviour b in Live())
 			{
-				if (b.started && b.enabled && b.gameObject.activeInHierarchy && !b.destroyed)
+				if (b.started && Runs(b))
 					Send(b, message);
 			}
 		}
@@ -313,7 +319,7 @@ namespace UnityEngine
 				clone.transform.localRotation = rotation;
 			}
 			clone.sceneHandle = creationScene;
-			StandIn.ChangeActivity(clone, () => clone.isAsset = false);
+			ChangeActivity(clone, () => clone.isAsset = false);
 			return original is Component ? clone.components[go.components.IndexOf((Component)original)] : clone;
 		}
 
