@@ -172,10 +172,10 @@ namespace Jalledex
 
 			if(mModuleList != null)
 			{
-				// Modules are finalized in the order they were added.
-				foreach (IModule module in mModuleList)
+				// Modules are finalized in the reverse of the order they were added.
+				for (int i = mModuleList.Count - 1; i >= 0; --i)
 				{
-					module.Final(this);
+					mModuleList[i].Final(this);
 				}
 				mModuleList.Clear();
 			}

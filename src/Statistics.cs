@@ -33,10 +33,10 @@ namespace Jalledex
         // Update is called once per frame
         private void Update()
         {
-            timeleft -= Time.deltaTime;
-            // Scaling by timeScale gives 0 fps while the game is paused. Example: deltaTime 0.02
-            // with timeScale 1 adds 50.
-            accum += Time.timeScale / Time.deltaTime;
+            timeleft -= Time.unscaledDeltaTime;
+            // Scaling by timeScale gives 0 fps while the game is paused. Example: unscaledDeltaTime
+            // 0.02 with timeScale 1 adds 50.
+            accum += Time.timeScale / Time.unscaledDeltaTime;
             ++frames;
             if (timeleft <= 0.0)
             {

@@ -26,9 +26,10 @@ namespace Jalledex
         }
 
         /// <summary>
-        /// Called once per frame from Engine.Update. Runs every queued callback in queue order,
-        /// then empties the queue. Callbacks run inside the lock, so Run from other threads waits
-        /// for the whole batch.
+        /// Called once per frame from Engine.Update. Runs the callbacks queued before this call in
+        /// queue order, taking each off the queue before it runs; one queued during the batch runs
+        /// on a later frame. Callbacks run inside the lock, so Run from other threads waits for the
+        /// whole batch.
         /// </summary>
         public void Update()
         {
@@ -39,9 +40,11 @@ namespace Jalledex
                     return;
 
                 for (int i = 0; i < count; ++i)
-                    mRunnables[i]();
-
-                mRunnables.Clear();
+                {
+                    Runnable runnable = mRunnables[0];
+                    mRunnables.RemoveAt(0);
+                    runnable();
+                }
             }
         }
     }

@@ -457,6 +457,7 @@ namespace Jalledex
 				float deltaTime = (isFixed ? UnityEngine.Time.fixedDeltaTime : t.UnscaleTime ? UnityEngine.Time.unscaledDeltaTime : UnityEngine.Time.deltaTime) * t.TimeScaleInHierarchy;
 				// The delta is fixedDeltaTime in FixedUpdate, otherwise the unscaled or scaled
 				// frame delta, multiplied by the effective scale.
+				bool firstTick = t.PassedTime < t.Delay;
 				t.PassedTime += deltaTime;
 				if(t.PassedTime < t.Delay)
 				{
@@ -464,7 +465,7 @@ namespace Jalledex
 				}
 				// On the first tick after the delay, only the overshoot counts. Example: Delay 1
 				// and PassedTime 1.2 give ExecTime 0.2.
-				if(t.ExecTime <= 0)
+				if(firstTick)
 				{
 					t.ExecTime = t.PassedTime - t.Delay;
 				}

@@ -13,19 +13,19 @@ namespace Jalledex.Tests
         {
             bool inited = false;
             Engine.Instance.OnEngineInited = () => inited = true;
-            Harness.Restart();
+            Harness.Restart(Harness.ModuleConfig.Replace("}]", "}, {\"Class\": \"Jalledex.Tests.LaterModule\", \"DLL\": \"Jalledex.Tests\"}]"));
             Engine.Instance.OnEngineInited = null;
 
             Assert.True(Engine.Instance.IsStartUp);
             Assert.True(inited);
-            Assert.Equal(new[] { "Initialize" }, RecordingModule.Calls);
+            Assert.Equal(new[] { "Initialize RecordingModule", "Initialize LaterModule" }, RecordingModule.Calls);
             Assert.Contains(typeof(RecordingModule), Hooks.Seen);
             Assert.NotNull(Engine.Instance.GameObject.GetComponent<TimerManager>());
 
             UnityEngine.Object.Destroy(Engine.Instance.GameObject);
             StandIn.Frame();
             Assert.False(Engine.Instance.IsStartUp);
-            Assert.Equal(new[] { "Initialize", "Final" }, RecordingModule.Calls);
+            Assert.Equal(new[] { "Final LaterModule", "Final RecordingModule" }, RecordingModule.Calls.GetRange(2, 2));
         }
 
         [Fact]
@@ -78,6 +78,10 @@ namespace Jalledex.Tests
             Harness.Restart("{\"Module\": [], \"Test\": true}");
             StandIn.Frames(40, 0.02f);
             Assert.Contains("50.00 fps", StandIn.Labels);
+            Time.timeScale = 0;
+            StandIn.Frames(40, 0.02f);
+            Time.timeScale = 1;
+            Assert.Contains("0.00 fps", StandIn.Labels);
 
             Harness.Restart();
             StandIn.Frames(2);

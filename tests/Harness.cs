@@ -16,13 +16,17 @@ namespace Jalledex.Tests
 
         public void Initialize(Engine context)
         {
-            Calls.Add("Initialize");
+            Calls.Add("Initialize " + GetType().Name);
         }
 
         public void Final(Engine context)
         {
-            Calls.Add("Final");
+            Calls.Add("Final " + GetType().Name);
         }
+    }
+
+    public class LaterModule : RecordingModule
+    {
     }
 
     public static class Hooks

@@ -27,6 +27,14 @@ namespace Jalledex.Tests
             Assert.Equal(0, ranOn);
             StandIn.Frame();
             Assert.Equal(mainThread, ranOn);
+
+            // One queued during the batch runs later; a throwing one runs once and blocks none.
+            List<string> ran = new List<string>();
+            SyncHelp.Instance.Run(() => { ran.Add("outer"); SyncHelp.Instance.Run(() => ran.Add("inner")); });
+            SyncHelp.Instance.Run(() => { ran.Add("thrower"); throw new InvalidOperationException(); });
+            SyncHelp.Instance.Run(() => ran.Add("after"));
+            StandIn.Frames(3);
+            Assert.Equal(new[] { "outer", "thrower", "after", "inner" }, ran);
         }
 
         IEnumerator WaitFor(Func<bool> condition, List<string> log)

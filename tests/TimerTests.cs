@@ -23,6 +23,12 @@ namespace Jalledex.Tests
             Assert.Equal(new[] { 0.05f }, steps);
             StandIn.Frame(0.08f);     // 0.11: two steps
             Assert.Equal(3, steps.Count);
+
+            // Whole steps that leave no carry go on one step at a time.
+            List<float> tenths = new List<float>();
+            new Timer(d => { tenths.Add(d); return true; }) { Duration = 0.1f }.Start();
+            StandIn.Frames(20, 0.05f);
+            Assert.Equal(10, tenths.Count);
         }
 
         [Fact]
