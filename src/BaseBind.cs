@@ -37,7 +37,7 @@ namespace Jalledex
             OnValueChanged(Binder.GetPropName(), newValue);
         }
 
-        internal virtual void OnValueChanged(object key, object newValue)
+        protected internal virtual void OnValueChanged(object key, object newValue)
         {
 
         }

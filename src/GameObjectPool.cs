@@ -39,6 +39,7 @@ namespace Jalledex
         protected override void InternalAddObjectToPool(GameObject source, GameObject instance)
         {
             base.InternalAddObjectToPool(source, instance);
+            if (source == null || instance == null) return;
             // With worldPositionStays false, local position values are kept under the pool root.
             instance.transform.SetParent(transformPool, false);
         }

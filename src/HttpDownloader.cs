@@ -113,7 +113,9 @@ namespace Jalledex
             }
             catch (Exception e)
             {
-                // The stream is closed on the worker thread. The listener runs on the main thread.
+                // No response will come, so Update stops waiting and lets the downloader go. The
+                // stream is closed on the worker thread. The listener runs on the main thread.
+                self.isResponse = true;
                 if (self.failedListener != null)
                 {
                     self.Close();

@@ -320,10 +320,13 @@ namespace Jalledex{
             }
             finally
             {
-                // This also runs if a task throws or the coroutine is disposed. The list is
-                // emptied for reuse, and the callback fires even on failure.
+                // This also runs if a task throws or the coroutine is disposed. The list and its
+                // weights are reset for reuse, and the callback fires even on failure.
                 if (this.tasks != null)
                     this.tasks.Clear();
+                curIndex = 0;
+                curWeight = 0;
+                totalWeight = 0;
                 if (OnCompelete != null)
                     OnCompelete();
             }

@@ -35,7 +35,8 @@ namespace Jalledex
             passedTime += Time.deltaTime;
             if (passedTime >= audioSource.clip.length)
             {
-                if (!audioSource.isPlaying)
+                // A paused source keeps its playback time; a stopped or played-out one is back at 0.
+                if (!audioSource.isPlaying && audioSource.time == 0)
                 {
                     GameObjectPool.DestroyObject(gameObject);
                 }

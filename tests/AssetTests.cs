@@ -144,6 +144,14 @@ namespace Jalledex.Tests
             Assert.True(staticRan);
             Assert.Same(prefab, asset);
             Assert.Equal(1f, queue.progress);
+
+            // Run again, it counts only its own task.
+            complete = false;
+            queue.AddFunc(() => Step("again"));
+            Assert.Equal(1f, queue.progress);
+            queue.Start(null, () => complete = true);
+            Assert.True(Harness.RunUntil(() => complete));
+            Assert.Equal(1f, queue.progress);
         }
 
         [Fact]

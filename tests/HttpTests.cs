@@ -114,11 +114,17 @@ namespace Jalledex.Tests
         public void FailedRequestAndTimeoutReachTheFailedListener()
         {
             Exception missing = null;
+            int failures = 0;
             string text = null;
-            new GameObject("missing").AddComponent<HttpTextDownloader>().Download(url + "missing", e => missing = e, t => text = t, Patience);
+            HttpTextDownloader downloader = new GameObject("missing").AddComponent<HttpTextDownloader>();
+            downloader.Download(url + "missing", e => { missing = e; failures++; }, t => text = t, Patience);
             Assert.True(Harness.RunUntil(() => missing != null));
             Assert.IsType<WebException>(missing);
             Assert.Null(text);
+            downloader.timeout = 0.01f;
+            StandIn.Frames(2);
+            Assert.Equal(1, failures);
+            Assert.True(downloader == null);
 
             Exception late = null;
             new GameObject("slow").AddComponent<HttpTextDownloader>().Download(url + "slow", e => late = e, t => text = t, 0.2f);

@@ -108,7 +108,7 @@ namespace Jalledex.Tests
         {
             public List<string> seen = new List<string>();
 
-            internal override void OnValueChanged(object key, object newValue)
+            protected override void OnValueChanged(object key, object newValue)
             {
                 seen.Add(key + "=" + newValue);
             }

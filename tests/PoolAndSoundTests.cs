@@ -67,6 +67,11 @@ namespace Jalledex.Tests
             Assert.False(made.activeInHierarchy);
             Assert.Same(made, GameObjectPool.Instantiate(source));
             Assert.True(made.activeInHierarchy);
+
+            GameObjectPool.AddObjectToPool(source, null);
+            GameObject loose = new GameObject("loose");
+            GameObjectPool.AddObjectToPool(null, loose);
+            Assert.True(loose.activeInHierarchy);
         }
 
         [Fact]
@@ -95,8 +100,11 @@ namespace Jalledex.Tests
             Assert.True(effect.isPlaying);
             Assert.Equal("boom", effect.gameObject.name);
 
+            StandIn.Frames(6);
             sound.PauseEffect(effect);
             Assert.False(effect.isPlaying);
+            StandIn.Frames(60);       // paused past the clip's length: still the game's
+            Assert.True(effect.gameObject.activeInHierarchy);
             sound.ResumeEffect(effect);
             Assert.True(effect.isPlaying);
 
@@ -121,11 +129,13 @@ namespace Jalledex.Tests
             Assert.True(sound.Music.isPlaying);
             Assert.Same(clip, sound.Music.clip);
 
+            StandIn.Frames(6);
             sound.PauseMusic();
             Assert.False(sound.Music.isPlaying);
             Assert.Equal(0f, AudioListener.volume);
             sound.ResumeMusic();
             Assert.True(sound.Music.isPlaying);
+            Assert.NotEqual(0f, sound.Music.time);
             Assert.Equal(0.8f, AudioListener.volume);
 
             sound.IsMusicEnable = false;

@@ -121,11 +121,19 @@ namespace UnityEngine
 			get { return playing && !paused; }
 		}
 
+		/// <summary>Playback position: kept while paused, 0 once stopped or played out.</summary>
+		public float time
+		{
+			get { return playing ? playedTime : 0; }
+		}
+
+		/// <summary>Resumes a paused source; otherwise starts the clip from the beginning.</summary>
 		public void Play()
 		{
+			if (!paused)
+				playedTime = 0;
 			playing = clip != null;
 			paused = false;
-			playedTime = 0;
 		}
 
 		public void Stop()
