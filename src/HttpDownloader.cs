@@ -65,8 +65,8 @@ namespace Jalledex
         private float startTime;
 
         /// <summary>
-        /// Becomes true on the first read callback or on timeout. After that Update stops counting
-        /// time.
+        /// Becomes true on the first read callback, on timeout, or when no response will come.
+        /// After that Update stops counting time.
         /// </summary>
         private bool isResponse = false;
 
@@ -78,6 +78,7 @@ namespace Jalledex
                 var request = self.request;
                 if (!request.HaveResponse && self.downloadedStartOffset > 0)
                 {
+                    self.isResponse = true;
                     self.Close();
                     if (self.finishedListener != null)
                     {

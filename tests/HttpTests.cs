@@ -108,6 +108,17 @@ namespace Jalledex.Tests
             Assert.Null(failed);
             Assert.Null(range);
             Assert.Equal(Body, File.ReadAllBytes(file));
+
+            // Resuming from a port nothing listens on ends with the finished call alone.
+            listener.Close();
+            downloader = new GameObject("closed").AddComponent<HttpFileDownloader>();
+            finished = false;
+            downloader.Download(file, url + "file", () => finished = true, e => failed = e, Patience);
+            Assert.True(Harness.RunUntil(() => finished));
+            downloader.timeout = 0.01f;
+            StandIn.Frames(2);
+            Assert.Null(failed);
+            Assert.True(downloader == null);
         }
 
         [Fact]
