@@ -82,6 +82,11 @@ namespace Jalledex
         public override void ClearCache()
         {
             base.ClearCache();
+            // The old root goes too, with the idle instances the cleared cache no longer holds.
+            if (transformPool != null)
+            {
+                Object.Destroy(transformPool.gameObject);
+            }
             var poolObject = new GameObject("Game Object Pool");
             // An inactive root makes every pooled child inactive in the hierarchy.
             poolObject.SetActive(false);

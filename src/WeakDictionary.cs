@@ -26,7 +26,8 @@ public  class WeakDictionary<K, V>
 			else
 				return default(V);
 		}
-		set { Add(key, value); }
+		// Unlike Add, the indexer replaces a live value.
+		set { _dict[key] = new WeakReference(value); }
 	}
 	public ICollection<K> Keys
 	{

@@ -141,6 +141,8 @@ namespace Jalledex.Tests
             Assert.True(Harness.Logged(LogType.Error, "key exists"));
             dict["lost"] = kept;
             Assert.Same(kept, dict["lost"]);
+            dict["kept"] = list;
+            Assert.Same(list, dict["kept"]);
 
             Assert.Equal(2, list.Count);
             Assert.Same(kept, list[0]);
