@@ -169,6 +169,7 @@ namespace Jalledex
 		public void Shutdown()
 		{
 			isStartup = false;
+			Application.logMessageReceived -= HandleException;
 
 			if(mModuleList != null)
 			{
@@ -287,7 +288,8 @@ namespace Jalledex
 				LoadConfig();
 			}
 
-			object s = Configs[key];
+			// A config that failed to load reads as empty.
+			object s = Configs == null ? null : Configs[key];
 			if (s == null)
 			{
 				s = string.IsNullOrEmpty(defaultValue)? string.Empty: defaultValue;
@@ -318,7 +320,12 @@ namespace Jalledex
 
 		public static object GetObject(string key)
 		{
-			return Configs[key];
+			if (Configs == null)
+			{
+				LoadConfig();
+			}
+
+			return Configs == null ? null : Configs[key];
 		}
 
 		public static void SetObject(string key, object value)

@@ -60,8 +60,11 @@ namespace Jalledex
         /// </summary>
         public static T CallStaticFunc<T>(string funcName, params object[] param)
         {
-            if (FindClass() != IntPtr.Zero)
+            IntPtr kPtr = FindClass();
+            if (kPtr != IntPtr.Zero)
             {
+                // The class handle is a JNI local reference that is only checked here, so it is freed.
+                AndroidJNI.DeleteLocalRef(kPtr);
                 // The using block disposes the Java class wrapper after each call.
                 using (AndroidJavaClass jc = new AndroidJavaClass(NativeJavaClassName))
                 {

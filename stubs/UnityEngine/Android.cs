@@ -18,6 +18,11 @@ namespace UnityEngine
 				handles.Add(name);
 			return new IntPtr(handles.IndexOf(name));
 		}
+
+		/// <summary>The stand-in's class handles are shared, not counted references, so nothing is freed.</summary>
+		public static void DeleteLocalRef(IntPtr obj)
+		{
+		}
 	}
 
 	public class AndroidJavaClass : IDisposable
