@@ -49,7 +49,7 @@ namespace Jalledex
         {
             IsDone = false;
             if (this.assetType.IsArray)
-                request = this.bundle.AssetBundle.LoadAllAssetsAsync(assetType);
+                request = this.bundle.AssetBundle.LoadAllAssetsAsync(assetType.GetElementType());
             else
             {
                 string name = this.assetName;
@@ -92,7 +92,8 @@ namespace Jalledex
             else if (this.request.isDone)
             {
                 IsDone = true;
-                UnityEngine.Object asset = this.request.asset;
+                // An array type gets every asset of its element type, as the editor loader does.
+                object asset = this.assetType.IsArray ? this.request.allAssets : (object)this.request.asset;
                 if (asset != null)
                 {
                     LoadedAsset = new WeakReference(asset);

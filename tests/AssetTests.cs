@@ -64,6 +64,7 @@ namespace Jalledex.Tests
             Assert.Same(prefab, Load(AssetManager.LoadResourceAsync("ui/hero.prefab", typeof(GameObject))).Asset);
             Assert.Same(prefab, AssetManager.TryGetLoadedAsset("ui/hero.prefab", typeof(GameObject)));
             Assert.False(Harness.Logged(LogType.Error, "already loaded"));
+            Assert.Equal(new[] { prefab }, (UnityEngine.Object[])Load(AssetManager.LoadResourceAsync("ui/hero.prefab", typeof(GameObject[]))).Asset);
 
             Assert.Null(Load(AssetManager.LoadResourceAsync("ui/none.prefab", typeof(GameObject))).Asset);
             Assert.True(Harness.Logged(LogType.Warning, "AssetBundleLoadOperation failed:ui/none.prefab"));
