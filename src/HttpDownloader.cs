@@ -115,11 +115,12 @@ namespace Jalledex
             catch (Exception e)
             {
                 // No response will come, so Update stops waiting and lets the downloader go. The
-                // stream is closed on the worker thread. The listener runs on the main thread.
+                // stream is closed on the worker thread. The listener runs on the main thread,
+                // unless the timeout dropped the request and has told it already.
                 self.isResponse = true;
-                if (self.failedListener != null)
+                self.Close();
+                if (self.failedListener != null && self.request != null)
                 {
-                    self.Close();
                     SyncHelp.Instance.Run(() => {
                         self.failedListener(e);
                     });
@@ -172,13 +173,16 @@ namespace Jalledex
             }
             catch (Exception e)
             {
-                if (self.failedListener != null)
+                // As in HttpRespCallback; dropping the request then lets Update remove this
+                // downloader.
+                self.Close();
+                if (self.failedListener != null && self.request != null)
                 {
-                    self.Close();
                     SyncHelp.Instance.Run(() => {
                         self.failedListener(e);
                     });
                 }
+                self.request = null;
             }
         }
 
@@ -219,10 +223,17 @@ namespace Jalledex
         }
 
         /// <summary>
-        /// Runs from Update on the main thread, so the listener is called directly.
+        /// Runs from Update on the main thread, so the listener is called directly. The request is
+        /// dropped before it is aborted, so a late answer is never read and nothing more is told.
         /// </summary>
         void OnTimeout()
         {
+            HttpWebRequest timedOut = request;
+            request = null;
+            if (timedOut != null)
+            {
+                timedOut.Abort();
+            }
             Close();
             if (failedListener != null)
             {

@@ -12,7 +12,7 @@ namespace Jalledex.Tests
 {
     /// <summary>
     /// Downloads from an HttpListener on this machine: /text and /file serve Body (honouring a
-    /// "bytes=N-" range), /slow never answers, anything else is 404.
+    /// "bytes=N-" range), /slow is held for the test to answer, anything else is 404.
     /// </summary>
     public class HttpTests : IDisposable
     {
@@ -23,6 +23,7 @@ namespace Jalledex.Tests
         readonly HttpListener listener = new HttpListener();
         readonly string url;
         string range;
+        HttpListenerContext slow;
 
         public HttpTests()
         {
@@ -51,7 +52,17 @@ namespace Jalledex.Tests
                 }
                 string path = context.Request.Url.AbsolutePath;
                 if (path == "/slow")
+                {
+                    slow = context;
                     continue;
+                }
+                if (path == "/cut")
+                {
+                    context.Response.ContentLength64 = Body.Length + 5;
+                    context.Response.OutputStream.Write(Body, 0, Body.Length);
+                    context.Response.Abort();
+                    continue;
+                }
                 if (path != "/text" && path != "/file")
                 {
                     context.Response.StatusCode = 404;
@@ -137,13 +148,32 @@ namespace Jalledex.Tests
             Assert.Equal(1, failures);
             Assert.True(downloader == null);
 
+            downloader = new GameObject("cut").AddComponent<HttpTextDownloader>();
+            downloader.Download(url + "cut", e => { missing = e; failures++; }, t => text = t, Patience);
+            Assert.True(Harness.RunUntil(() => failures == 2));
+            StandIn.Frames(2);
+            Assert.True(downloader == null);
+
             Exception late = null;
-            new GameObject("slow").AddComponent<HttpTextDownloader>().Download(url + "slow", e => late = e, t => text = t, 0.2f);
+            new GameObject("slow").AddComponent<HttpTextDownloader>().Download(url + "slow", e => { late = e; failures++; }, t => text = t, 0.2f);
+            Assert.True(SpinWait.SpinUntil(() => slow != null, 10000));
             StandIn.Frames(10);
             Assert.Null(late);
             StandIn.Frames(5);
             Assert.Equal("Http Time Out", late.Message);
-            Assert.Null(text);
+
+            // An answer after the timeout is never read.
+            try
+            {
+                slow.Response.ContentLength64 = Body.Length;
+                slow.Response.OutputStream.Write(Body, 0, Body.Length);
+                slow.Response.Close();
+            }
+            catch (Exception)
+            {
+            }
+            Assert.False(Harness.RunUntil(() => text != null, 200));
+            Assert.Equal(3, failures);
         }
     }
 }
