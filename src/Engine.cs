@@ -22,7 +22,7 @@ namespace Jalledex
 		public Action OnEngineInited;
 		public Action<LoadQueue> OnLoadQueueInited;
 
-		MonoBehaviour mainBehaivour;
+		MonoBehaviour mainBehaviour;
 		/// <summary>
 		/// Reading this starts the engine on demand. EngineBehaviour.StartUp assigns the field
 		/// through the internal setter before it calls StartUp here, so the getter can return the
@@ -33,15 +33,15 @@ namespace Jalledex
 			get
 			{
 				// if not startup, then do startup
-				if (mainBehaivour == null)
+				if (mainBehaviour == null)
 				{
 					EngineBehaviour.StartUp();
 				}
-				return mainBehaivour;
+				return mainBehaviour;
 			}
 			internal set
 			{
-				mainBehaivour = value;
+				mainBehaviour = value;
 			}
 		}
 

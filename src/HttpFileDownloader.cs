@@ -43,7 +43,7 @@ namespace Jalledex
 
             // Each end handler closes the stream only once, because it sets fs to null. The
             // caller's listener still fires if Close throws.
-            DownloadFinishedListener finishedto = () => {
+            DownloadFinishedListener fileFinishedListener = () => {
                 try
                 {
                     if (fs != null){
@@ -61,7 +61,7 @@ namespace Jalledex
                 }
             };
 
-            DownloadFailedListener failedto = (e) => {
+            DownloadFailedListener fileFailedListener = (e) => {
                 try
                 {
                     if (fs != null){
@@ -80,7 +80,7 @@ namespace Jalledex
             };
 
             // This only releases the file. No listener is told.
-            DownloadDestroyListener destoryListener = () => {
+            DownloadDestroyListener fileDestroyListener = () => {
                 try{
                     if (fs != null){
                         fs.Close();
@@ -93,7 +93,7 @@ namespace Jalledex
                 }
             };
 
-            Download( downloadUrl, contentListener, finishedto, failedto, destoryListener, curSize, timeout, true);
+            Download( downloadUrl, contentListener, fileFinishedListener, fileFailedListener, fileDestroyListener, curSize, timeout, true);
         }
     }
 }

@@ -20,19 +20,19 @@ namespace Jalledex
         public void Download( string downloadUrl, DownloadFailedListener failedListener,  DownloadTextFinishedListener textFinishedListener, float timeout = 10, bool isGet = true){
             // Chunks are collected and decoded once at the end, so a multi-byte character split
             // across two chunks stays whole.
-            List<byte> tmp = new List<byte>();
+            List<byte> received = new List<byte>();
             DownloadContentListener contentListener = (buffer, length) => {
 
                 for (int i = 0; i < length; i++)
                 {
-                    tmp.Add(buffer[i]);
+                    received.Add(buffer[i]);
                 }
                     
             };
 
             DownloadFinishedListener finishedListener = () => {
                 if (textFinishedListener != null)
-                    textFinishedListener(Util.BytesToString(tmp.ToArray()));
+                    textFinishedListener(Util.BytesToString(received.ToArray()));
             };
 
             // An offset of 0 always fetches from the start. No destroy listener is given because

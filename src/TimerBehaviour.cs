@@ -73,7 +73,7 @@ public class TimerBehaviour : Behaviour
 	/// <summary>
 	/// Priority is cached per concrete type, so the attribute is read once per type.
 	/// </summary>
-	static Dictionary<Type, int> prioritys = new Dictionary<Type, int>();
+	static Dictionary<Type, int> priorities = new Dictionary<Type, int>();
 	protected virtual void OnEnable()
 	{
 		// Setup runs once per instance. Later enables only resume timers that OnDisable paused.
@@ -98,31 +98,31 @@ public class TimerBehaviour : Behaviour
         Type t = GetType();
         BindingFlags binding = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
         // CreateDelegate below throws if a found method doesn't match Func<float, bool>.
-        MethodInfo mi0 = t.GetMethod("OnTimerUpdate", binding);
-        MethodInfo mi1 = t.GetMethod("OnTimerFixedUpdate", binding);
-        MethodInfo mi2 = t.GetMethod("OnTimerLateUpdate", binding);
+        MethodInfo updateMethod = t.GetMethod("OnTimerUpdate", binding);
+        MethodInfo fixedUpdateMethod = t.GetMethod("OnTimerFixedUpdate", binding);
+        MethodInfo lateUpdateMethod = t.GetMethod("OnTimerLateUpdate", binding);
 
 		// not found
-		if(mi0 == null && mi1 == null && mi2 == null)
+		if(updateMethod == null && fixedUpdateMethod == null && lateUpdateMethod == null)
 		{
 			return;
 		}
 
 		int p = 0;
 
-		if(!prioritys.TryGetValue(t, out p))
+		if(!priorities.TryGetValue(t, out p))
 		{
 			p = 1; // default
 
 			// Inheritance is off, so the attribute must sit on the concrete class itself.
-			object[] a = t.GetCustomAttributes(typeof(TimerPriorityAttribute), false);
-			if(a != null && a.Length > 0)
+			object[] attributes = t.GetCustomAttributes(typeof(TimerPriorityAttribute), false);
+			if(attributes != null && attributes.Length > 0)
 			{
-				TimerPriorityAttribute attr = (TimerPriorityAttribute)a[0];
+				TimerPriorityAttribute attr = (TimerPriorityAttribute)attributes[0];
 				p = attr.priority;
 			}
 
-			prioritys[t] = p;
+			priorities[t] = p;
 		}
 
 
@@ -130,17 +130,17 @@ public class TimerBehaviour : Behaviour
         // The root groups this object's timers so one pause or time scale covers them all. A
         // subclass may set parentTimer before OnEnable; null falls back to the manager's root.
         rootTimer = new Timer(null, TimerUpdateMode.Update, parent: parentTimer, priority: p);
-        if (mi0 != null)
+        if (updateMethod != null)
         {
-            updateTimer = new Timer((Func<float, bool>)Delegate.CreateDelegate(funcType, this, mi0), parent: rootTimer, priority: p);
+            updateTimer = new Timer((Func<float, bool>)Delegate.CreateDelegate(funcType, this, updateMethod), parent: rootTimer, priority: p);
         }
-        if (mi1 != null)
+        if (fixedUpdateMethod != null)
         {
-            fixedUpdateTimer = new Timer((Func<float, bool>)Delegate.CreateDelegate(funcType, this, mi1), TimerUpdateMode.FixedUpdate, rootTimer, p);
+            fixedUpdateTimer = new Timer((Func<float, bool>)Delegate.CreateDelegate(funcType, this, fixedUpdateMethod), TimerUpdateMode.FixedUpdate, rootTimer, p);
         }
-        if (mi2 != null)
+        if (lateUpdateMethod != null)
         {
-            lateUpdateTimer = new Timer((Func<float, bool>)Delegate.CreateDelegate(funcType, this, mi2), TimerUpdateMode.LateUpdate, rootTimer, p);
+            lateUpdateTimer = new Timer((Func<float, bool>)Delegate.CreateDelegate(funcType, this, lateUpdateMethod), TimerUpdateMode.LateUpdate, rootTimer, p);
         }
     }
 
