@@ -136,10 +136,9 @@ namespace Jalledex
                 // Marks a response as received so that Update stops applying the timeout.
                 self.isResponse = true;
                 Stream stream = self.stream;
-                var loadedCount = stream.EndRead(ar);
-                if (loadedCount > 0)
+                int length = stream.EndRead(ar);
+                if (length > 0)
                 {
-                    int length = (int)loadedCount;
                     self.downloadedCount += length;
                     var progress = (int)(self.downloadedCount * 100 / self.fileLength);
                     if (self.contentListener != null)

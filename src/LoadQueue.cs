@@ -72,10 +72,10 @@ namespace Jalledex{
 
         protected override IEnumerator Load()
         {
-            object adt = AssetManager.TryGetLoadedAsset(path, type);
-            if (adt != null)
+            object loaded = AssetManager.TryGetLoadedAsset(path, type);
+            if (loaded != null)
             {
-                this.asset = adt;
+                this.asset = loaded;
                 // A cached asset gives a null operation, so Start does not wait and OnCompelete
                 // keeps this asset.
                 return null;
@@ -149,7 +149,7 @@ namespace Jalledex{
             // instance method found on its runtime type. A return value that is not an IEnumerator
             // becomes null and is not waited on.
             bool isClass = owner is Type;
-            return ((isClass ? ((Type)owner).GetMethod(this.methodName) : ((object)owner).GetType().GetMethod(this.methodName)))
+            return ((isClass ? ((Type)owner).GetMethod(this.methodName) : owner.GetType().GetMethod(this.methodName)))
                 .Invoke(isClass? null : owner, this.paramters) as IEnumerator;
         }
         public override string ToString()

@@ -40,7 +40,7 @@ namespace Jalledex
             }
             // The cached dictionary itself is returned, so changes made by callers affect every
             // later caller.
-            return accessorInfo.members; ;
+            return accessorInfo.members;
         }
 
         protected class Value
@@ -86,8 +86,8 @@ namespace Jalledex
                 {
                     return false;
                 }
-                Key point = obj as Key;
-                return type.Equals(point.type) && flags.Equals(point.flags);
+                Key other = obj as Key;
+                return type.Equals(other.type) && flags.Equals(other.flags);
             }
 
             public override int GetHashCode()

@@ -25,7 +25,7 @@ namespace Jalledex
 
             style = new GUIStyle();
             style.normal.background = null;
-            style.normal.textColor = new Color(1.0f, 0.0f, 0.0f);
+            style.normal.textColor = Color.red;
             style.fontSize = 20;
 
         }
